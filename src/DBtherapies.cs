@@ -8,6 +8,79 @@ using System.Data.SQLite;
 
 namespace ValvaTec
 {
+    public class ImportStatistics
+    {
+        public uint ca_imported { get; set; }
+        public uint ca_skipped { get; set; }
+        public uint ca_errors { get; set; }
+        public uint fa_imported { get; set; }
+        public uint fa_skipped { get; set; }
+        public uint fa_errors { get; set; }
+    }
+
+    public class ListDaysSummaryItem
+    {
+        public string dayDate { get; set; }
+        public string dayCA { get; set; }
+        public string dayFA { get; set; }
+    }
+
+    public class ListDaySummaryItem
+    {
+        public string id { get; set; }
+        public string date { get; set; }
+        public string time { get; set; }
+        public string type { get; set; }
+    }
+
+    public class FAparams
+    {
+        public uint flow { get; set; }
+        public uint min { get; set; }
+        public uint sec { get; set; }
+    }
+
+    public class CAparams
+    {
+        public uint mode { get; set; }
+        public uint pi { get; set; }
+        public uint pe { get; set; }
+        public uint ti { get; set; }
+        public uint te { get; set; }
+        public uint tp { get; set; }
+        public uint ramp { get; set; }
+        public uint puls { get; set; }
+        public uint f { get; set; }
+        public uint amp { get; set; }
+        public uint maxcycles { get; set; }
+        public uint endmode { get; set; }
+    }
+
+    public class CAresult
+    {
+        public uint cycles { get; set; }
+        public uint timetot { get; set; }
+        public double PFavg { get; set; }
+        public double VCavg { get; set; }
+        public double Tiavg { get; set; }
+        public double Teavg { get; set; }
+    }
+
+    public class CASingleDayResult
+    {
+        public string date { get; set; }
+        public double PFavg { get; set; }
+        public double VCavg { get; set; }
+    }
+
+    public class CAresultsItem
+    {
+        public uint cyclenum { get; set; }
+        public uint PF { get; set; }
+        public uint VC { get; set; }
+        public uint duration { get; set; }
+    }
+
     public class DBtherapies
     {
         SQLiteConnection db_conn;

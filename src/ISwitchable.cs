@@ -1,0 +1,7 @@
+namespace ValvaTec
+{
+    public interface ISwitchable
+    {
+        void UtilizeState(object state);
+    }
+}
