@@ -1012,7 +1012,6 @@ namespace ValvaTec
                         else if (header == 0xFA106001u) b = load_file_fa(ref fr,1);
                         else if (header == 0xFA106002u) b = load_file_fa(ref fr, 2);
                         fr.reader.Close();
-                        b = true;
                     }
                 }
                 catch (Exception)

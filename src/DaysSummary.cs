@@ -105,11 +105,11 @@ namespace ValvaTec
         {
             string from = "";
             string to = "";
-            if (DateFrom.Text != "")
+            if (DateFrom.SelectedDate.HasValue)
             {
                 from = DateFrom.SelectedDate.Value.ToString("yyyy-MM-dd");
             }
-            if (DateTo.Text != "")
+            if (DateTo.SelectedDate.HasValue)
             {
                 to = DateTo.SelectedDate.Value.ToString("yyyy-MM-dd");
             }

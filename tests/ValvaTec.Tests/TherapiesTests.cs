@@ -150,6 +150,7 @@ namespace ValvaTec.Tests
         {
             var dbt = NewDb("errors.db");
             Assert.False(dbt.AddFile(LogFiles.DataPath("no-such.log")));
+            Assert.False(dbt.AddFile(LogFiles.Fa(3, new DateTime(2026, 5, 1), 500, 1, 0, 1000)));
             Assert.False(dbt.AddFile(LogFiles.Ca(3, new DateTime(2026, 5, 1), Settings, new[] { new uint[] { 1, 2000, 9000, 100 } }, 5)));
             dbt.Close();
             Assert.False(new DBtherapies().Open("no-such.db", false));
