@@ -85,9 +85,9 @@ namespace ValvaTec
 			}
 			if (dbt.CAresult(list_id, ref caResult))
 			{
-				uint msecs = caResult.timetot / 1000;
-				uint mins = msecs / 60;
-				uint secs = msecs - (60 * mins);
+				uint totsecs = caResult.timetot / 1000;
+				uint mins = totsecs / 60;
+				uint secs = totsecs - (60 * mins);
 
 				caCycles.Text = caResult.cycles.ToString();
 				caMins.Text = mins.ToString();

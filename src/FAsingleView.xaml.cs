@@ -28,9 +28,9 @@ namespace ValvaTec
 			}
 			if (dbt.FAdata(list_id, ref timetot))
 			{
-				uint msecs = timetot / 1000;
-				uint mins = msecs / 60;
-				uint secs = msecs - (60 * mins);
+				uint totsecs = timetot / 1000;
+				uint mins = totsecs / 60;
+				uint secs = totsecs - (60 * mins);
 
 				faMins.Text = mins.ToString();
 				faSecs.Text = secs.ToString();
