@@ -52,8 +52,8 @@ namespace ValvaTec
                     if (dbt.CASingleDayResult(row.dayDate, ref CAresult))
                     {
                         DateTime day = DateTime.Parse(CAresult.date);
-                        VCserie.Points.Add(new DataPoint(DateTimeAxis.ToDouble(day), CAresult.VCavg/1));
-                        PFserie.Points.Add(new DataPoint(DateTimeAxis.ToDouble(day), CAresult.PFavg/1));
+                        VCserie.Points.Add(new DataPoint(DateTimeAxis.ToDouble(day), CAresult.VCavg));
+                        PFserie.Points.Add(new DataPoint(DateTimeAxis.ToDouble(day), CAresult.PFavg));
                     }
             }
 

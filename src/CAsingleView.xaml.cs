@@ -40,11 +40,11 @@ namespace ValvaTec
 				}
 				else // Automatic or synchronized
 				{
-					val = (double)(caParams.ti) / 1000.0;
+					val = caParams.ti / 1000.0;
 					caTi.Text = val.ToString("0.0");
-					val = (double)(caParams.te) / 1000.0;
+					val = caParams.te / 1000.0;
 					caTe.Text = val.ToString("0.0");
-					val = (double)(caParams.tp) / 1000.0;
+					val = caParams.tp / 1000.0;
 					caTp.Text = val.ToString("0.0");
 					if (caParams.maxcycles == 0)
 					{

@@ -611,7 +611,7 @@ namespace ValvaTec
                         {
                             res.date = (sqlite_datareader.IsDBNull(0) ? "" : sqlite_datareader[0].ToString());
                             res.PFavg = (sqlite_datareader.IsDBNull(1) ? 0 : Convert.ToDouble(sqlite_datareader[1])) / 100.0;
-                            res.VCavg = (sqlite_datareader.IsDBNull(2) ? 0 : Convert.ToDouble(sqlite_datareader[2])) / 100.0; ;
+                            res.VCavg = (sqlite_datareader.IsDBNull(2) ? 0 : Convert.ToDouble(sqlite_datareader[2])) / 100.0;
                             if (sqlite_datareader.IsDBNull(0)) //If there is no data the date is null
                                 b = false;
                         }

@@ -21,7 +21,7 @@ namespace ValvaTec
 
 			if (dbt.FAparams(list_id, ref faParams))
 			{
-				val = (double)(faParams.flow) / 100.0;
+				val = faParams.flow / 100.0;
 				faFlow.Text = val.ToString("0.0");
 				faMin.Text = faParams.min.ToString();
 				faSec.Text = faParams.sec.ToString();
