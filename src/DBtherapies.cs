@@ -672,8 +672,8 @@ namespace ValvaTec
 
                         //Get the total amount of time
                         db_comm.CommandText = "SELECT SUM(time_tot) AS timetot FROM ca_data WHERE list_id=@list_id;";
-                        object res1 = db_comm.ExecuteScalar();
-                        res.timetot = (res1 == DBNull.Value ? 0 : Convert.ToUInt32(res1));
+                        object timetot = db_comm.ExecuteScalar();
+                        res.timetot = (timetot == DBNull.Value ? 0 : Convert.ToUInt32(timetot));
                     }
                 }
                 catch (SQLiteException)
